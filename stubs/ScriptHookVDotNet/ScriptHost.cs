@@ -67,7 +67,8 @@ namespace GTA
                 switch (words[0])
                 {
                     case "walk":
-                        ped.Position += ped.ForwardVector * value;
+                        if (!ped.FreezePosition)
+                            ped.Position += ped.ForwardVector * value;
                         break;
                     case "turn":
                         ped.Heading = ((ped.Heading + value) % 360 + 360) % 360;
