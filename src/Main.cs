@@ -181,8 +181,8 @@ public class Main : Script
         if (IsSpawned)
         {
             float Distance = World.GetDistance(Game.Player.Character.Position, VendingMachine.Position);
-            // CanUse is set only while within 2 units and not shopping, and cleared only beyond 2
-            // units, so while shopping inside that range it keeps its last value.
+            // CanUse is set only while within 2 units and not shopping, and cleared beyond 2 units
+            // or when shopping starts, so the shop cannot be opened again while it is open.
             if(Distance <= 2 && !IsUsing)
             {
                 DisplayHelpTextThisFrame("Press ~INPUT_CONTEXT~ to shop on Portable Vending Machine.");
@@ -254,6 +254,7 @@ public class Main : Script
             VendItem1.Description = "The deliciously infectious soda.";
             PortableVendingMachineMenu.Visible = true;
             IsUsing = true;
+            CanUse = false;
         }
     }
 

@@ -76,6 +76,7 @@ public class JobTests
         string frame = Play(Shop);
         Shows(frame, "visible False invincible True frozen True", "rendering (0.00, 0.40, -1.00) pointing at (0.00, 2.00, -1.00)", "screen > eCola  $3\nscreen   Stormy Condoms  $10\nscreen   Pardon Letter  $250\nscreen The deliciously infectious soda.");
         Assert.DoesNotContain("help", frame);
+        Shows(Play("health 50", "Return", "E"), "cameras 1,", "screen Item purchased.");
     }
 
     [Fact]
