@@ -269,26 +269,22 @@ public class Main : Script
 
     private void AddHealth(int health)
     {
-        int bonus = Game.Player.Character.Health;
-        Game.Player.Character.Health = bonus + health;
+        Game.Player.Character.Health += health;
     }
 
     private void AddArmor(int armor)
     {
-        int bonus = Game.Player.Character.Armor;
-        Game.Player.Character.Armor = bonus + armor;
+        Game.Player.Character.Armor += armor;
     }
 
     private void Pay(int price)
     {
-        int pay = Game.Player.Money;
-        Game.Player.Money = pay - price;
+        Game.Player.Money -= price;
     }
 
     private void RemoveWantedLevel(int stars)
     {
-        int wanted = Game.Player.WantedLevel;
-        Game.Player.WantedLevel = wanted - stars;
+        Game.Player.WantedLevel -= stars;
     }
 
     private void PlayArmorSound()
