@@ -294,16 +294,13 @@ public class Main : Script
         switch (random.Next(0, 3))
         {
             case 0:
-                System.Media.SoundPlayer armorsnd = new System.Media.SoundPlayer(PortableVendingMachine.Resources.armor1);
-                armorsnd.Play();
+                new System.Media.SoundPlayer(PortableVendingMachine.Resources.armor1).Play();
                 break;
             case 1:
-                System.Media.SoundPlayer armorsnd1 = new System.Media.SoundPlayer(PortableVendingMachine.Resources.armor2);
-                armorsnd1.Play();
+                new System.Media.SoundPlayer(PortableVendingMachine.Resources.armor2).Play();
                 break;
             case 2:
-                System.Media.SoundPlayer armorsnd2 = new System.Media.SoundPlayer(PortableVendingMachine.Resources.armor3);
-                armorsnd2.Play();
+                new System.Media.SoundPlayer(PortableVendingMachine.Resources.armor3).Play();
                 break;
         }
     }
@@ -315,36 +312,28 @@ public class Main : Script
         switch(random.Next(0, 8))
         {
             case 0:
-                System.Media.SoundPlayer drinksnd = new System.Media.SoundPlayer(PortableVendingMachine.Resources.drink1);
-                drinksnd.Play();
+                new System.Media.SoundPlayer(PortableVendingMachine.Resources.drink1).Play();
                 break;
             case 1:
-                System.Media.SoundPlayer drinksnd1 = new System.Media.SoundPlayer(PortableVendingMachine.Resources.drink2);
-                drinksnd1.Play();
+                new System.Media.SoundPlayer(PortableVendingMachine.Resources.drink2).Play();
                 break;
             case 2:
-                System.Media.SoundPlayer drinksnd2 = new System.Media.SoundPlayer(PortableVendingMachine.Resources.drink3);
-                drinksnd2.Play();
+                new System.Media.SoundPlayer(PortableVendingMachine.Resources.drink3).Play();
                 break;
             case 3:
-                System.Media.SoundPlayer drinksnd3 = new System.Media.SoundPlayer(PortableVendingMachine.Resources.drink4);
-                drinksnd3.Play();
+                new System.Media.SoundPlayer(PortableVendingMachine.Resources.drink4).Play();
                 break;
             case 4:
-                System.Media.SoundPlayer drinksnd4 = new System.Media.SoundPlayer(PortableVendingMachine.Resources.drink5);
-                drinksnd4.Play();
+                new System.Media.SoundPlayer(PortableVendingMachine.Resources.drink5).Play();
                 break;
             case 5:
-                System.Media.SoundPlayer drinksnd5 = new System.Media.SoundPlayer(PortableVendingMachine.Resources.drink6);
-                drinksnd5.Play();
+                new System.Media.SoundPlayer(PortableVendingMachine.Resources.drink6).Play();
                 break;
             case 6:
-                System.Media.SoundPlayer drinksnd6 = new System.Media.SoundPlayer(PortableVendingMachine.Resources.drink7);
-                drinksnd6.Play();
+                new System.Media.SoundPlayer(PortableVendingMachine.Resources.drink7).Play();
                 break;
             case 7:
-                System.Media.SoundPlayer drinksnd7 = new System.Media.SoundPlayer(PortableVendingMachine.Resources.drink8);
-                drinksnd7.Play();
+                new System.Media.SoundPlayer(PortableVendingMachine.Resources.drink8).Play();
                 break;
         }
     }
